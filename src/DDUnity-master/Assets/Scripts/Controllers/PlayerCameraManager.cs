@@ -7,7 +7,7 @@ public class PlayerCameraManager : MonoBehaviour
     [SerializeField] private AudioListener mainAudioListener;
     
 
-    public void Awake()
+    public void Start()
     {
         NetworkObject netObject = gameObject.GetComponent<NetworkObject>();
 
