@@ -15,6 +15,20 @@ public class LobbyTests
 {
     static SteamNetworkManager Steam => SteamNetworkManager.Instance;
 
+    static Lobby HostPublicLobby()
+    {
+        Steam.SetLobbyPreferences("Crypt", 2, true);
+        Steam.InitiateHost();
+        Engine.RunFrame();
+        return Steam.CurrentLobby.Value;
+    }
+
+    static void AcceptJoinRequest(Friend friend, Lobby lobby)
+    {
+        SteamFriends.RequestJoin(friend, lobby);
+        Engine.RunFrame();
+    }
+
     static void AssertClientOf(Friend owner, Lobby lobby)
     {
         Assert.Equal(lobby.Id, Steam.CurrentLobby.Value.Id);
@@ -112,8 +126,7 @@ public class LobbyTests
         Assert.Contains("OnGameLobbyJoinRequest: Failed to join lobby", Game.Logs);
         Assert.Null(Steam.CurrentLobby);
 
-        SteamFriends.RequestJoin(Game.Ana, crypt);
-        Engine.RunFrame();
+        AcceptJoinRequest(Game.Ana, crypt);
         AssertClientOf(Game.Ana, crypt);
     }
 
@@ -126,20 +139,17 @@ public class LobbyTests
         NetworkChatManager.OnChatMessageRecieved += listener;
         try
         {
-            Steam.SetLobbyPreferences("Crypt", 1, true);
-            Steam.InitiateHost();
+            Lobby crypt = HostPublicLobby();
+            SteamMatchmaking.JoinAs(Game.Ana, crypt);
             Engine.RunFrame();
-            SteamMatchmaking.JoinAs(Game.Ana, Steam.CurrentLobby.Value);
-            Engine.RunFrame();
-            SteamMatchmaking.LeaveAs(Game.Ana, Steam.CurrentLobby.Value);
+            SteamMatchmaking.LeaveAs(Game.Ana, crypt);
             Engine.RunFrame();
             NetworkChatManager.Instance.SendMessageToServerRpc("hello");
             Assert.Equal(new[] { "Ana has joined the lobby", "Ana has left the lobby", "hello" }, heard);
 
             Steam.Disconnect();
             Lobby cave = SteamMatchmaking.CreateLobbyAs(Game.Bo, 4);
-            SteamFriends.RequestJoin(Game.Bo, cave);
-            Engine.RunFrame();
+            AcceptJoinRequest(Game.Bo, cave);
             SteamMatchmaking.JoinAs(Game.Ana, cave);
             Engine.RunFrame();
             NetworkChatManager.Instance.ServerMessage("ignored");
@@ -155,10 +165,7 @@ public class LobbyTests
     public async Task LeavingTheLobbyEndsNetcodeAndClosingLeavesIt()
     {
         Game.Start();
-        Steam.SetLobbyPreferences("Crypt", 2, true);
-        Steam.InitiateHost();
-        Engine.RunFrame();
-        Lobby crypt = Steam.CurrentLobby.Value;
+        Lobby crypt = HostPublicLobby();
         SteamMatchmaking.JoinAs(Game.Ana, crypt);
         Assert.Equal(crypt.Id, Assert.Single(await new LobbyQuery().RequestAsync()).Id);
 
@@ -171,8 +178,7 @@ public class LobbyTests
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 
         Lobby cave = SteamMatchmaking.CreateLobbyAs(Game.Bo, 4);
-        SteamFriends.RequestJoin(Game.Bo, cave);
-        Engine.RunFrame();
+        AcceptJoinRequest(Game.Bo, cave);
         Steam.CloseLobbyServerRpc();
         Assert.Equal(1, cave.MemberCount);
     }
