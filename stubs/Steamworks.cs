@@ -114,7 +114,7 @@ namespace Steamworks
             {
                 SteamClient.Post(() => OnLobbyEntered?.Invoke(lobby));
             }
-            else if (IsMember(lobby))
+            else if (IsMember(record))
             {
                 SteamClient.Post(() => OnLobbyMemberJoined?.Invoke(lobby, user));
             }
@@ -135,7 +135,7 @@ namespace Steamworks
             {
                 record.Owner = record.Members[0];
             }
-            if (IsMember(lobby))
+            if (IsMember(record))
             {
                 SteamClient.Post(() => OnLobbyMemberLeave?.Invoke(lobby, user));
             }
@@ -143,11 +143,11 @@ namespace Steamworks
 
         public static void InviteFrom(Friend friend, Lobby lobby) => SteamClient.Post(() => OnLobbyInvite?.Invoke(friend, lobby));
 
-        internal static bool IsMember(Lobby lobby) => lobby.Record.Members.Any(m => m.Id == SteamClient.SteamId);
+        internal static bool IsMember(LobbyRecord record) => record.Members.Any(m => m.Id == SteamClient.SteamId);
 
         internal static void GameCreated(Lobby lobby, SteamId server)
         {
-            if (IsMember(lobby))
+            if (IsMember(lobby.Record))
             {
                 SteamClient.Post(() => OnLobbyGameCreated?.Invoke(lobby, 0, 0, server));
             }

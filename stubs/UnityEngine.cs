@@ -179,11 +179,11 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    object value = field.GetValue(from);
                     if (field.IsNotSerialized)
                     {
                         continue;
                     }
+                    object value = field.GetValue(from);
                     if (value is Object obj)
                     {
                         field.SetValue(to, map.TryGetValue(obj, out Object counterpart) ? counterpart : obj);
