@@ -28,7 +28,7 @@ public static class Scenes
     public static void Boot()
     {
         new GameObject("ApplicationController", typeof(ApplicationController));
-        new GameObject("NetworkManager", typeof(NetworkManager), typeof(FacepunchTransport), typeof(SteamNetworkManager));
+        new GameObject("NetworkManager", typeof(NetworkManager), typeof(FacepunchTransport), typeof(NetworkObject), typeof(SteamNetworkManager));
         new GameObject("NetworkChatManager", typeof(NetworkObject), typeof(NetworkChatManager));
 
         GameObject player = GameObject.CreatePrefab("Player", typeof(NetworkObject), typeof(CharacterController), typeof(PlayerController), typeof(PlayerCameraManager));

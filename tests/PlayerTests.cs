@@ -46,13 +46,13 @@ public class PlayerTests
 
         ApplicationController.Instance.isTyping = false;
         Game.Frames(50);
-        Assert.Equal(new Vector3(0f, 0f, 2f), own.position);
+        Assert.Equal(new Vector3(0f, 0f, 0.75377f), own.position);
         Keyboard.Press("Sprint");
         Game.Frames(50);
-        Assert.Equal(new Vector3(0f, 0f, 5.5f), own.position);
+        Assert.Equal(new Vector3(0f, 0f, 3.45956f), own.position);
         Keyboard.Press("Sprint");
         Game.Frames(50);
-        Assert.Equal(new Vector3(0f, 0f, 7.5f), own.position);
+        Assert.Equal(new Vector3(0f, 0f, 5.29428f), own.position);
         Assert.Equal(Vector3.zero, other.position);
 
         Keyboard.Press("Move", new Vector2(1f, 0f));
@@ -60,6 +60,10 @@ public class PlayerTests
         Assert.True(own.forward.x > 0.1f && own.position.x > 0.1f);
 
         Keyboard.Release("Move");
+        Game.Frames(300);
+        Vector3 released = own.position;
+        Game.Frames(10);
+        Assert.True((own.position - released).magnitude < 0.01f);
         Keyboard.Press("Jump");
         Game.Frames(10);
         Assert.True(own.position.y > 0.5f);

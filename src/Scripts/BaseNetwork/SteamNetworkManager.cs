@@ -8,7 +8,7 @@ namespace DungeonDelvers.BaseNetwork
 {
 
 
-    public class SteamNetworkManager : MonoBehaviour
+    public class SteamNetworkManager : NetworkBehaviour
     {
         public static SteamNetworkManager Instance {  get; private set; }
 

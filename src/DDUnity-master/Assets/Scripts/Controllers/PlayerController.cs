@@ -148,7 +148,7 @@ public class PlayerController : MonoBehaviour
 
         inputDirection = Vector3.Lerp(inputDirection, moveDirection, Time.deltaTime * inputSmoothing);
 
-        Vector3 ammountToMove = ((inputDirection.normalized * moveSpeed) * Time.deltaTime) + 
+        Vector3 ammountToMove = ((inputDirection * moveSpeed) * Time.deltaTime) + 
                                           (new Vector3(0f, verticalVelocity, 0f) * Time.deltaTime);
         characterController.Move(ammountToMove);
 
