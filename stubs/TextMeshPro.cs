@@ -1,5 +1,4 @@
-// Stand-in for TextMeshPro (TMPro): a text, an input field, and the string extension the game calls.
-using System.Linq;
+// Stand-in for TextMeshPro (TMPro): a text and an input field.
 using UnityEngine;
 
 namespace TMPro
@@ -13,11 +12,5 @@ namespace TMPro
     public class TMP_InputField : MonoBehaviour
     {
         public string text = "";
-    }
-
-    public static class TMP_StringExtensions
-    {
-        // Each character's code: "3" gives { 51 }.
-        public static int[] ToIntArray(this string text) => text.Select(c => (int)c).ToArray();
     }
 }

@@ -47,7 +47,7 @@ public class JoinLobbyManager : MonoBehaviour
         {
             foreach (Steamworks.Data.Lobby lobby in lobbies)
             {
-                difficulty = ASCIIToInt(lobby.GetData("level").ToIntArray().FirstOrDefault());
+                difficulty = ASCIIToInt(lobby.GetData("level").ToCharArray().FirstOrDefault());
                 newDisplaySingle = Instantiate(lobbyDisplaySingle, container.transform);
                 displayScript = newDisplaySingle.GetComponent<LobbyDisplaySingleManager>();
                 displayScript.SetCard(lobby.GetData("name"), lobby.Id ,difficulty, lobby.MemberCount, lobby.MaxMembers, lobby);
