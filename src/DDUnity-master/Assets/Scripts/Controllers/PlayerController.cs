@@ -25,7 +25,7 @@ public class PlayerController : MonoBehaviour
     private Vector2 horizontalTargetVector = new Vector2(0f, 0f);
     private float verticalVelocity;
     private Vector3 inputDirection;
-    private bool isSpringing = false;
+    private bool isSprinting = false;
     private float jumpTimeoutDelta;
     private float fallTimeoutDelta;
     private Vector3 groundCheckSphere;
@@ -63,17 +63,17 @@ public class PlayerController : MonoBehaviour
 
     private void OnSprintStateChange(InputAction.CallbackContext context)
     {
-        if (!isSpringing)
+        if (!isSprinting)
         {
             if (inputManager.Player.Sprint.triggered)
             {
-                isSpringing = true;
+                isSprinting = true;
                 moveSpeed = sprintSpeed;
             }
         }
         else
         {
-            isSpringing = false;
+            isSprinting = false;
             moveSpeed = defaultSpeed;
         }
     }
