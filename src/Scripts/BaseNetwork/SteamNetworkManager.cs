@@ -127,7 +127,7 @@ namespace DungeonDelvers.BaseNetwork
         {
             NetworkManager.Singleton.OnServerStarted += OnServerStarted;
             ApplicationController.Instance.clientId = NetworkManager.Singleton.LocalClientId;
-            CurrentLobby = await SteamMatchmaking.CreateLobbyAsync((int)maxPlayers);
+            CurrentLobby = await SteamMatchmaking.CreateLobbyAsync(maxPlayers);
 
             if (CurrentLobby == null) { return; }
 
