@@ -22,7 +22,7 @@ public class PlayerController : MonoBehaviour
     private InputActions inputManager;
     private CharacterController characterController;
     private float moveSpeed;
-    private Vector2 horizontalTargetVector = new Vector2(0f, 0f);
+    private Vector2 horizontalTargetVector = Vector2.zero;
     private float verticalVelocity;
     private Vector3 inputDirection;
     private bool isSprinting = false;

@@ -8,7 +8,7 @@ public class HostLobbyManager : MonoBehaviour
 {
     public bool isPrivate {get; private set;}
     public int difficultyLevel {get; private set;}
-    private Vector3 origScale = new Vector3(1f, 1f, 1f);
+    private Vector3 origScale = Vector3.one;
 
 
     [SerializeField] private TMP_InputField lobbyNameInput;
